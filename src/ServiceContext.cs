@@ -109,7 +109,7 @@ namespace PriraTor.Server.Web
                 // Controllers refer to it by this name.
                 options.AddPolicy("AdminOnly", policy =>
                 {
-                    policy.RequireRole(UserRoles.Administrator);
+                    policy.RequireRole(Authorisation.RoleNames.ADMINISTRATOR);
                 });
             });
 
