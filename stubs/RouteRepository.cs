@@ -24,7 +24,7 @@ namespace PriraTor.Server.Stubs
 
         public Task<IEnumerable<Route>> GetRoutesAsync()
         {
-            return Task.FromResult(Directory.GetDirectories(_directory).Select(folder => ToRoute(Path.GetFileName(folder))));
+            return Task.FromResult(RouteUids().Select(ToRoute));
         }
 
         public Task<Route> GetRouteByUidAsync(string route_uid)
@@ -60,7 +60,12 @@ namespace PriraTor.Server.Stubs
 
         private bool Exists(string route_uid)
         {
-            return Directory.GetDirectories(_directory).Select(Path.GetFileName).Contains(route_uid);
+            return RouteUids().Contains(route_uid);
+        }
+
+        private IEnumerable<string> RouteUids()
+        {
+            return Directory.GetDirectories(_directory).Select(Path.GetFileName);
         }
 
         private static Route ToRoute(string folder_name)

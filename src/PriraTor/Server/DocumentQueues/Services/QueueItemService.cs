@@ -15,15 +15,15 @@ namespace PriraTor.Server.DocumentQueues.Services
 {
     public class QueueItemService
     {
-        private readonly IQueueRepository _queueRepository;
+        private readonly QueueService _queueService;
         private readonly IQueueItemRepository _queueItemRepository;
         private readonly IQueueFileRepository _queueFileRepository;
         private readonly DocumentQueuesConfiguration _configuration;
 
-        public QueueItemService(IQueueRepository queue_repository, IQueueItemRepository queue_item_repository,
+        public QueueItemService(QueueService queue_service, IQueueItemRepository queue_item_repository,
             IQueueFileRepository queue_file_repository, DocumentQueuesConfiguration configuration)
         {
-            _queueRepository = queue_repository;
+            _queueService = queue_service;
             _queueItemRepository = queue_item_repository;
             _queueFileRepository = queue_file_repository;
             _configuration = configuration;
@@ -31,7 +31,7 @@ namespace PriraTor.Server.DocumentQueues.Services
 
         public async Task<DocumentQueueItem> AddAsync(Guid queue_id, DocumentQueueItem item, IEnumerable<IFormFile> files)
         {
-            await CheckQueueExistsAsync(queue_id);
+            await _queueService.GetByIdAsync(queue_id);
             item.Id = Guid.NewGuid();
             item.QueueId = queue_id;
             item.Files = new List<FileInfo>();
@@ -60,7 +60,7 @@ namespace PriraTor.Server.DocumentQueues.Services
         /// </summary>
         public async Task<ApiCollectionResponse<DocumentQueueItem>> ListAsync(Guid queue_id)
         {
-            await CheckQueueExistsAsync(queue_id);
+            await _queueService.GetByIdAsync(queue_id);
             return new ApiCollectionResponse<DocumentQueueItem>() { Items = await _queueItemRepository.ListUnclaimedAsync(queue_id) };
         }
 
@@ -95,7 +95,7 @@ namespace PriraTor.Server.DocumentQueues.Services
         /// <returns>the claim on the queue's oldest unclaimed item, or null when there is none</returns>
         public async Task<DocumentQueueItemAndClaim> ClaimNextItemAsync(Guid queue_id)
         {
-            await CheckQueueExistsAsync(queue_id);
+            await _queueService.GetByIdAsync(queue_id);
             var item = await _queueItemRepository.GetNextUnclaimedAsync(queue_id);
             return item == null ? null : await ClaimAsync(item);
         }
@@ -122,14 +122,6 @@ namespace PriraTor.Server.DocumentQueues.Services
             var item = await GetByIdAsync(item_id);
             await _queueItemRepository.DeleteAsync(item);
             _queueFileRepository.DeleteItemFiles(item);
-        }
-
-        private async Task CheckQueueExistsAsync(Guid queue_id)
-        {
-            if (await _queueRepository.GetByIdAsync(queue_id) == null)
-            {
-                throw new ResourceNotFoundException($"Could not find Queue: Id='{queue_id}'");
-            }
         }
 
         private async Task<DocumentQueueItemAndClaim> ClaimAsync(DocumentQueueItem item)
