@@ -6,9 +6,9 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace PriraTor.Server.Web.Controllers
 {
-    /// +summary>
+    /// <summary>
     /// Controller for all actions requiring admin priviliges
-    /// +/summary>
+    /// </summary>
     [Authorize(Policy = "AdminOnly")]
     public class AdminController : ControllerBase
     {
@@ -21,10 +21,10 @@ namespace PriraTor.Server.Web.Controllers
             _routeServer = route_server ?? throw new ArgumentNullException(nameof(route_server));
         }
 
-        /// +summary>
+        /// <summary>
         /// Get current status of the server
-        /// +/summary>
-        /// +response code="200"></response>
+        /// </summary>
+        /// <response code="200"></response>
         [ProducesResponseType(200, Type = typeof(ServerStatus))]
         [ProducesResponseType(401, Type = typeof(ApiError))]
         [HttpGet("api/admin/server/status", Name = "ServerStatus", Order = 0)]
@@ -33,10 +33,10 @@ namespace PriraTor.Server.Web.Controllers
             return Ok(_routeServer.Status);
         }
 
-        /// +summary>
+        /// <summary>
         /// Start the server
-        /// +/summary>
-        /// +response code="204"></response>
+        /// </summary>
+        /// <response code="204"></response>
         [ProducesResponseType(204)]
         [ProducesResponseType(401, Type = typeof(ApiError))]
         [HttpPost("api/admin/server/start", Name = "StartServer", Order = 1)]
@@ -46,10 +46,10 @@ namespace PriraTor.Server.Web.Controllers
             return NoContent();
         }
 
-        /// +summary>
+        /// <summary>
         /// Stop the server
-        /// +/summary>
-        /// +response code="204"></response>
+        /// </summary>
+        /// <response code="204"></response>
         [ProducesResponseType(204)]
         [ProducesResponseType(401, Type = typeof(ApiError))]
         [HttpPost("api/admin/server/stop", Name = "StopServer", Order = 2)]

@@ -12,9 +12,9 @@ using Newtonsoft.Json;
 
 namespace PriraTor.Server.Web.Controllers
 {
-    /// +summary>
+    /// <summary>
     /// Controller for all actions related to document queues
-    /// +/summary>
+    /// </summary>
     public class QueuesController : ControllerBase
     {
         private readonly QueueService _queueService;
@@ -29,12 +29,12 @@ namespace PriraTor.Server.Web.Controllers
             _queueItemService = queue_item_service ?? throw new ArgumentNullException(nameof(queue_item_service));
         }
 
-        /// +summary>
+        /// <summary>
         /// Add a new queue to the system
-        /// +/summary>
-        /// +param name="data"></param>
-        /// +response code="200"></response>
-        /// +response code="409"></response>
+        /// </summary>
+        /// <param name="data"></param>
+        /// <response code="200"></response>
+        /// <response code="409"></response>
         [ProducesResponseType(200, Type = typeof(DocumentQueue))]
         [ProducesResponseType(409)]
         [HttpPost("api/queues", Name = "AddQueue")]
@@ -51,15 +51,15 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Add a new item to the queue
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +param name="item"></param>
-        /// +param name="files"></param>
-        /// +response code="200"></response>
-        /// +response code="400"></response>
-        /// +response code="404"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <param name="item"></param>
+        /// <param name="files"></param>
+        /// <response code="200"></response>
+        /// <response code="400"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(200, Type = typeof(DocumentQueueItem))]
         [ProducesResponseType(400, Type = typeof(ApiError))]
         [ProducesResponseType(404, Type = typeof(ApiError))]
@@ -115,12 +115,12 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Get the specified queue
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +response code="200"></response>
-        /// +response code="404"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <response code="200"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(200, Type = typeof(DocumentQueue))]
         [ProducesResponseType(404, Type = typeof(ApiError))]
         [HttpGet("api/queues/{queue_id}", Name = "GetQueueById")]
@@ -137,13 +137,13 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Get information about the item
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +param name="item_id"></param>
-        /// +response code="200"></response>
-        /// +response code="404"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <param name="item_id"></param>
+        /// <response code="200"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(200, Type = typeof(DocumentQueueItem))]
         [ProducesResponseType(404, Type = typeof(ApiError))]
         [HttpGet("api/queues/{queue_id}/items/{item_id}", Name = "GetItemInQueue")]
@@ -164,14 +164,14 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Download the file in the item
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +param name="item_id"></param>
-        /// +param name="file_id"></param>
-        /// +response code="200"></response>
-        /// +response code="404"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <param name="item_id"></param>
+        /// <param name="file_id"></param>
+        /// <response code="200"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(200, Type = typeof(FileResult))]
         [ProducesResponseType(404, Type = typeof(ApiError))]
         [HttpGet("api/queues/{queue_id}/items/{item_id}/files/{file_id}", Name = "GetItemFileContent")]
@@ -213,12 +213,12 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Claim next item against queue ID deleting item and adding to claim table
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +response code="200"></response>
-        /// +response code="204"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <response code="200"></response>
+        /// <response code="204"></response>
         [ProducesResponseType(200, Type = typeof(DocumentQueueItemAndClaim))]
         [ProducesResponseType(204)]
         [ProducesResponseType(404, Type = typeof(ApiError))]
@@ -247,13 +247,13 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Release claim on the item
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +param name="claim_id"></param>
-        /// +response code="204"></response>
-        /// +response code="404"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <param name="claim_id"></param>
+        /// <response code="204"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(204)]
         [ProducesResponseType(404, Type = typeof(ApiError))]
         [HttpDelete("api/queues/{queue_id}/claims/{claim_id}", Name = "ReleaseClaim")]
@@ -274,10 +274,10 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Get a list of all the queues
-        /// +/summary>
-        /// +response code="200"></response>
+        /// </summary>
+        /// <response code="200"></response>
         [ProducesResponseType(200, Type = typeof(ApiCollectionResponse<DocumentQueue>))]
         [HttpGet("api/queues", Name = "ListQueues")]
         public async Task<IActionResult> ListQueues()
@@ -286,12 +286,12 @@ namespace PriraTor.Server.Web.Controllers
             return Ok(queues);
         }
 
-        /// +summary>
+        /// <summary>
         /// Get a list of items in the queue
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +response code="200"></response>
-        /// +response code="404""></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <response code="200"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(200, Type = typeof(ApiCollectionResponse<DocumentQueueItem>))]
         [ProducesResponseType(404, Type = typeof(ApiError))]
         [HttpGet("api/queues/{queue_id}/items", Name = "ListItemsInQueue")]
@@ -312,13 +312,13 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Update the queue
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +param name="data"></param>
-        /// +response code="200"></response>
-        /// +response code="404"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <param name="data"></param>
+        /// <response code="200"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(200, Type = typeof(DocumentQueue))]
         [ProducesResponseType(404, Type = typeof(ApiError))]
         [HttpPost("api/queues/{queue_id}", Name = "UpdateQueue")]
@@ -339,12 +339,12 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Delete the queue
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +response code="204"></response>
-        /// +response code="404"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <response code="204"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(204)]
         [ProducesResponseType(404, Type = typeof(ApiError))]
         [HttpDelete("api/queues/{queue_id}", Name = "DeleteQueue")]
@@ -365,13 +365,13 @@ namespace PriraTor.Server.Web.Controllers
             }
         }
 
-        /// +summary>
+        /// <summary>
         /// Delete the item from the queue
-        /// +/summary>
-        /// +param name="queue_id"></param>
-        /// +param name="item_id"></param>
-        /// +response code="204"></response>
-        /// +response code="404"></response>
+        /// </summary>
+        /// <param name="queue_id"></param>
+        /// <param name="item_id"></param>
+        /// <response code="204"></response>
+        /// <response code="404"></response>
         [ProducesResponseType(204)]
         [ProducesResponseType(404, Type = typeof(ApiError))]
         [HttpDelete("api/queues/{queue_id}/items/{item_id}", Name = "DeleteItemInQueue")]
