@@ -107,7 +107,7 @@ namespace PriraTor.Server.Web
             {
                 // Only users whose role claim equals Administrator satisfy this policy.
                 // Controllers refer to it by this name.
-                options.AddPolicy("AdminOnly", policy =>
+                options.AddPolicy(Authorisation.PolicyNames.ADMIN_ONLY, policy =>
                 {
                     policy.RequireRole(Authorisation.RoleNames.ADMINISTRATOR);
                 });

@@ -9,7 +9,7 @@ namespace PriraTor.Server.Web.Controllers
     /// <summary>
     /// Controller for all actions requiring admin priviliges
     /// </summary>
-    [Authorize(Policy = "AdminOnly")]
+    [Authorize(Policy = Authorisation.PolicyNames.ADMIN_ONLY)]
     public class AdminController : ControllerBase
     {
         private readonly IRouteServer _routeServer;
