@@ -10,13 +10,13 @@ namespace PriraTor.Server.Web.Authentication.Internal
     public class JwtAuthenticationProvider
     {
         private readonly ILogger<JwtAuthenticationProvider> _logger;
-        private readonly UserRepository _userManager;
+        private readonly UserRepository _userRepository;
         private readonly AuthenticationConfiguration _configuration;
 
-        public JwtAuthenticationProvider(ILogger<JwtAuthenticationProvider> logger, UserRepository user_manager, AuthenticationConfiguration configuration)
+        public JwtAuthenticationProvider(ILogger<JwtAuthenticationProvider> logger, UserRepository user_repository, AuthenticationConfiguration configuration)
         {
             _logger = logger;
-            _userManager = user_manager;
+            _userRepository = user_repository;
             _configuration = configuration;
         }
 
@@ -29,7 +29,7 @@ namespace PriraTor.Server.Web.Authentication.Internal
                 return null;
             }
 
-            var user = _userManager.FindUser(username);
+            var user = _userRepository.FindUser(username);
             if (user == null)
             {
                 _logger.LogWarning($"User {username} does not exist");
